@@ -39,7 +39,7 @@ namespace Tides.Systems
         /// A second gate for tide logging alongside Diagnostics.DebugTidesEnabled; the per-volume
         /// log clears it, so that log prints at most once each time the gate is opened.
         /// </summary>
-        private static bool _debugTidesEnabled = false;
+        internal static bool _debugTidesEnabled = false;
         
         // Updates water level based on current tide position in cycle
         internal static void UpdateTides()
@@ -158,7 +158,7 @@ namespace Tides.Systems
             }
             
             // Apply speed multiplier - increasing multiplier makes tides faster
-            if (multiplier != 1f)
+            if (0.5175f / multiplier != TidePeriodDays)
             {
                 if(Diagnostics.DebugTidesEnabled && _debugTidesEnabled)
                     Jotunn.Logger.LogInfo($"Tide speed multiplier modified to {multiplier}x");
@@ -180,7 +180,8 @@ namespace Tides.Systems
             {
                 if (_waterPlane == null)
                     Jotunn.Logger.LogWarning("Failed to find WaterPlane.");
-                Jotunn.Logger.LogWarning("WaterPlane found.");
+                else
+                    Jotunn.Logger.LogWarning("WaterPlane found.");
             }
         }
 
