@@ -77,7 +77,7 @@ public class Character : MonoBehaviour
 
 public class Heightmap
 {
-    public enum Biome { None, Meadows, Swamp, Ocean }
+    public enum Biome { Meadows, Swamp }
 }
 
 /// <summary>The host hands in the map of biomes.</summary>
