@@ -14,6 +14,7 @@ using SeasonalMods;
 using Tides.Compatibility;
 using Tides.Core;
 using Tides.Systems;
+using UnityEngine;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -139,6 +140,18 @@ namespace TidesTests
 
             FrameAt(0.25f);
             Assert.All(Lilies, y => Assert.InRange(y, 30.4f, 32f));
+
+            // Data that is ready before ZoneSystem exists waits for it, rather than being dropped.
+            var zones = ZoneSystem.instance;
+            ZoneSystem.instance = null;
+            var late = new[] { Matrix4x4.Translate(new Vector3(27f, 27f, -5f)) };
+            var renderer = new InstanceRenderer { m_material = new Material("clutter_waterlilies") };
+            renderer.OnEnable();
+            renderer.SetInstances(late);
+            FrameAt(0.25f);
+            ZoneSystem.instance = zones;
+            FrameAt(0.25f);
+            Assert.InRange(late[0][1, 3], 30.4f, 32f);
         }
 
         [Fact]

@@ -118,8 +118,8 @@ namespace Tides.Systems
             {
                 if (TryGetReadyInstances(renderer, out _, out _))
                 {
-                    RegisterWaterLilies(renderer);
                     _pendingLilies.Remove(renderer);
+                    RegisterWaterLilies(renderer);
                 }
             }
 
