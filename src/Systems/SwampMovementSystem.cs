@@ -34,9 +34,9 @@ namespace Tides.Systems
                 return baseSpeed;
 
             // depth factor relative to a third of the collider height
-            var halfHeight = c.m_collider.height / 3f;
+            var thirdHeight = c.m_collider.height / 3f;
             // At a depth of one third of the collider height or more, the factor reaches 1.
-            var depthFactor = Mathf.Clamp01(waterDepth / halfHeight);
+            var depthFactor = Mathf.Clamp01(waterDepth / thirdHeight);
             
             var speed = baseSpeed;
             // The slowdown grows with the square of the speed; for example, baseSpeed 4 at full
