@@ -288,11 +288,11 @@ namespace Tides.Systems
                 // The net effect is desiredY clamped to [MinY, MaxY], with MinY winning when the
                 // ground is above the ceiling. For example, MinY 28.5 and MaxY 31 give 31 at
                 // desiredY 31.4 and 28.5 at desiredY 28.
-                float finalGroundY = Mathf.Max(instance.MinY,Mathf.Min(instance.MaxY,desiredY));
+                float clampedY = Mathf.Max(instance.MinY,Mathf.Min(instance.MaxY,desiredY));
 
                 // Element [1, 3] is the y translation; the rotation and scale from the snapshot
                 // are kept.
-                matrix[1, 3] = Mathf.Clamp(desiredY, instance.MinY, finalGroundY);
+                matrix[1, 3] = Mathf.Clamp(desiredY, instance.MinY, clampedY);
                 matrices[i] = matrix;
             }
         }
