@@ -130,17 +130,12 @@ namespace Tides.Systems
         // Updates configuration values from settings
         internal static void ApplyConfigModifications()
         {
-            // Get values from config with defaults
-            float amp = Core.TidesConfig.TideAmplitude.Value;
-            float bwl = Core.TidesConfig.BaseWaterLevel.Value;
-            float speedMult = Core.TidesConfig.TideSpeedMultiplier.Value;
-            
             // Validate and clamp values to safe ranges
-            float amplitude = Mathf.Clamp(amp, 0f, 3f);
+            float amplitude = Mathf.Clamp(Core.TidesConfig.TideAmplitude.Value, 0f, 3f);
             // Ranges are amplitude 0–3 m, base level 26–34 m and speed multiplier 0.1–5; for
             // example, a configured multiplier of 10 is used as 5.
-            float baseWaterLevel = Mathf.Clamp(bwl, 26f, 34f);
-            float multiplier = Mathf.Clamp(speedMult, 0.1f, 5f);
+            float baseWaterLevel = Mathf.Clamp(Core.TidesConfig.BaseWaterLevel.Value, 26f, 34f);
+            float multiplier = Mathf.Clamp(Core.TidesConfig.TideSpeedMultiplier.Value, 0.1f, 5f);
 
             // Update values if changed
             if (amplitude != TideAmplitude)
