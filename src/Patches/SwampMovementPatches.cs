@@ -27,7 +27,7 @@ namespace Tides.Patches
             private static void Postfix(Character __instance, ref float speed, float __state)
             {
                 float vanilla = speed;
-                float swamp = SwampMovementSystem.ComputeSwampVariant(__instance, __state);
+                float swamp = SwampMovementSystem.ComputeSwampSpeed(__instance, __state);
 
                 // For example, an original speed of 4 with vanilla 3.5 and swamp 3.2 gives 3.2.
                 speed = Mathf.Min(vanilla, swamp);

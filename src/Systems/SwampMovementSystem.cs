@@ -16,7 +16,7 @@ namespace Tides.Systems
         /// </summary>
         private static float BaseWaterLevel => TideSystem.OceanBaseY - 0.1f;
 
-        internal static float ComputeSwampVariant(Character c, float baseSpeed)
+        internal static float ComputeSwampSpeed(Character c, float baseSpeed)
         {
             var worldPos = c.transform.position;
 
