@@ -408,13 +408,13 @@ namespace Tides.Systems
                 {
                     // An array element is a variable, so the indexer write below changes the
                     // stored Matrix4x4 in place rather than a copy.
-                    float originalY = (instances[i])[1, 3];
+                    float originalY = instances[i][1, 3];
 
                     if(Diagnostics.DebugVegetationEnabled)
                         Jotunn.Logger.LogInfo($"{vegetation} instance {i}: Y={originalY}");
 
                     // modify the matrix’s translation Y
-                    (instances[i])[1, 3] += 2f;
+                    instances[i][1, 3] += 2f;
                 }
 
                 if(Diagnostics.DebugVegetationEnabled)
