@@ -94,9 +94,7 @@ namespace Tides.Systems
                     Jotunn.Logger.LogWarning("Waterplane is null, skipping transform.");
             }
             
-            var volumes = WaterVolume.Instances;
-
-            foreach (var volume in volumes)
+            foreach (var volume in WaterVolume.Instances)
             {
                 if (volume == null) continue;
                 
